@@ -1,0 +1,20 @@
+namespace DoubleRaschel
+{
+    public class Project
+    {
+        public Environment environment;
+        public SimulationInfo simulationInfo;
+        public Yarns yarns;
+        public Guidebar guidebar;
+        public Chainlinks chainlinks;
+
+        public Project(ProjectType type)
+        {
+            environment = new Environment(type);
+            simulationInfo = new SimulationInfo();
+            yarns = new Yarns();
+            guidebar = new Guidebar();
+            chainlinks = new Chainlinks();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DoubleRaschel
+{
+    public class Yarns
+    {
+        public List<Yarn> yarnList = new List<Yarn>();
+    }
+}
