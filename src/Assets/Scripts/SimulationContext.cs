@@ -48,7 +48,7 @@ public class SimulationContext
         WPI = project.environment.width * project.environment.wpi / TexWidth;
         cpc = project.simulationInfo.fTexCPC;
         
-        if (projectType == ProjectType.ProjectDoubleRaschel)
+        if (projectType == ProjectType.ProjectDoubleRaschel || projectType == ProjectType.ProjectJacquard)
         {
             int temp = DRMath.lcd(project.guidebar.complete_needle_front, project.guidebar.complete_needle_back);
             int temp2 = DRMath.lcd(temp, project.guidebar.complete_needle_pile);

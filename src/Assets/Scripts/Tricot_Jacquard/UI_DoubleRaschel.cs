@@ -62,7 +62,7 @@ public class UI_DoubleRaschel : UIParent
         repeat_X.text   = DoubleRaschel.Common.COUNT_REPEAT_X.ToString();
         repeat_Y.text   = DoubleRaschel.Common.COUNT_REPEAT_Y.ToString();
         width.text      = ProgramManager.mgr.simulation.project.environment.width.ToString();
-        cpc.text        = ProgramManager.mgr.simulation.project.environment.cpc.ToString();
+        cpc.text        = ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC.ToString();
         fuzz.text       = ProgramManager.mgr.simulation.project.simulationInfo.nFuzz.ToString();
 
         input_PileHeight.text = DoubleRaschel.Common.PILE_HEIGHT.ToString();
@@ -78,7 +78,7 @@ public class UI_DoubleRaschel : UIParent
             zoomValue -= 0.05f;
 
         ProgramManager.mgr.simulation.project.environment.width = float.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc   = float.Parse(cpc.text);
+        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = float.Parse(cpc.text);
 
         ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
 

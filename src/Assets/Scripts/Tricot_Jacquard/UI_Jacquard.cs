@@ -27,7 +27,7 @@ public class UI_Jacquard : UIParent
         toggle_Face[1].isOn = false;
 
         width.text = ProgramManager.mgr.simulation.project.environment.width.ToString();
-        cpc.text = ProgramManager.mgr.simulation.project.environment.cpc.ToString();
+        cpc.text = ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC.ToString();
         fuzz.text = ProgramManager.mgr.simulation.project.simulationInfo.nFuzz.ToString();
 
         UIManager.uiMgr.DebugMessage("Jacquard loading complete!");
@@ -41,7 +41,7 @@ public class UI_Jacquard : UIParent
             zoom_slider.value -= 0.05f;
 
         ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc   = int.Parse(cpc.text);
+        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = int.Parse(cpc.text);
 
         ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
 

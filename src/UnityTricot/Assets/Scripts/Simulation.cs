@@ -961,7 +961,7 @@ public class Simulation : MonoBehaviour
                 }
 
                 //	Pile Leg
-                if (TREATMENT.sideState != SIDE.NO_SIDE && layer < pileBarCount)
+                if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
                 {
                     for (int i = 0; i < yarnInfo.filaments; i++)
                     {
@@ -1124,7 +1124,7 @@ public class Simulation : MonoBehaviour
                 }
 
                 //	Pile Leg
-                if (TREATMENT.sideState != SIDE.NO_SIDE && layer < pileBarCount)
+                if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
                 {
                     for (int i = 0; i < yarnInfo.filaments; i++)
                     {
@@ -1290,7 +1290,7 @@ public class Simulation : MonoBehaviour
             octopusSet.m_nHeadCount++;
         }
 
-        if (TREATMENT.sideState != SIDE.NO_SIDE && layer < pileBarCount)
+        if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
         {
             for (int i = 0; i < yarnInfo.filaments; i++)
             {
