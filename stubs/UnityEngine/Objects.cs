@@ -81,14 +81,9 @@ namespace UnityEngine
         // Detaches the object from its parent and deactivates it.
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = obj as GameObject;
-            if (gameObject != null)
-            {
-                gameObject.transform.parent = null;
-                gameObject.SetActive(false);
-            }
-            else if (obj is Component component)
-                component.gameObject.components.Remove(component);
+            GameObject gameObject = (GameObject)obj;
+            gameObject.transform.parent = null;
+            gameObject.SetActive(false);
         }
     }
 
