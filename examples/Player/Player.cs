@@ -158,12 +158,12 @@ public class Player
             set.octopusList.SelectMany(octopus => octopus.ListOfLeg).Where(Shown).ToArray<Component>(),
             set.octopusList.SelectMany(octopus => octopus.ListOfSLeg).Where(Shown).ToArray<Component>(),
         };
-        Vector3[] vertices = parts.SelectMany(kind => kind).SelectMany(Meshes).SelectMany(mesh => mesh.vertices).ToArray();
-        string box = vertices.Length == 0 ? "none" : string.Format("{0}-{1}",
-            new Vector3(vertices.Min(v => v.x), vertices.Min(v => v.y), vertices.Min(v => v.z)),
-            new Vector3(vertices.Max(v => v.x), vertices.Max(v => v.y), vertices.Max(v => v.z)));
+        Mesh[] meshes = parts.SelectMany(kind => kind).SelectMany(Meshes).Where(mesh => mesh.vertices.Length > 0).ToArray();
+        string box = meshes.Length == 0 ? "none" : string.Format("{0}-{1}",
+            new Vector3(meshes.Min(m => m.bounds.min.x), meshes.Min(m => m.bounds.min.y), meshes.Min(m => m.bounds.min.z)),
+            new Vector3(meshes.Max(m => m.bounds.max.x), meshes.Max(m => m.bounds.max.y), meshes.Max(m => m.bounds.max.z)));
         return string.Format("{0}: heads {1} legs {2} straight legs {3} vertices {4} box {5}",
-            set.name, parts[0].Length, parts[1].Length, parts[2].Length, vertices.Length, box);
+            set.name, parts[0].Length, parts[1].Length, parts[2].Length, meshes.Sum(mesh => mesh.vertices.Length), box);
     }
 
     static bool Shown(Component part) { return part.gameObject.activeInHierarchy; }
