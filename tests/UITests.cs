@@ -271,13 +271,35 @@ public class UITests
     }
 
     [Fact]
+    public void DoubleRaschelBackStraightLegsLieAtTheBackFaceAndFollowThePileHeight()
+    {
+        Player player = Scene.Start("DoubleRaschel");
+        var courses = player.simulation.project.chainlinks.list_Chainlink[1].courseList;
+        for (int i = 0; i < courses.Count; i++)
+        {
+            Course course = courses[i];
+            course.x2 = course.x1;
+            courses[i] = course;
+        }
+        Func<float[]> backSLegZ = () => player.simulation.backOctopusSet.octopusList.SelectMany(o => o.ListOfSLeg).SelectMany(Player.Meshes).SelectMany(mesh => mesh.vertices).Select(v => v.z).ToArray();
+
+        player.Frame("click Button_Simulation");
+        float[] low = backSLegZ();
+        Assert.NotEmpty(low);
+        Assert.All(low, z => Assert.True(z > MaxZ(player.simulation.frontOctopusSet) + 10f));
+
+        Frames(player, "set input_PileHeight 40", "click Button_Simulation");
+        Assert.Equal(low.Min() + 30f * Common.PILE_CORRECTION_FACTOR * 0.1f, backSLegZ().Min(), 2);
+    }
+
+    [Fact]
     public void JacquardWheelZoomsMiddleDragPansAndFacesTurnTheCamera()
     {
         Player player = Scene.Start("Jacquard");
         Transform view = player.camera.transform;
         Vector3 start = view.position;
 
-        player.Frame("scroll -1");
+        Frames(player, "set cpc 14.5", "scroll -1");
         Assert.Equal(50f - 0.45f * 48f, player.camera.orthographicSize, 3);
         Frames(player, "move 0 0", "mouse 2 down", "move 0 10", "mouse 2 up");
         Assert.Equal(start.x, view.position.x);

@@ -27,7 +27,7 @@ namespace DoubleRaschel
         public void Initialize(List<LINE3D> lines, float layer, BarFace barFace)
         {
             this.barFace = barFace;
-            meshFilter.mesh = CreateMesh(lines, 5, Layer);
+            meshFilter.mesh = CreateMesh(lines, 5, layer);
             meshRenderer.material.color = new Color((float)yarn.r / 255.0f, (float)yarn.g / 255.0f, (float)(yarn.b) / 255.0f, 1.0f - yarn.transparency + 0.1f);
             if(isTransParent == true)
             meshRenderer.material.color = new Color((float)yarn.r / 255.0f, (float)yarn.g / 255.0f, (float)(yarn.b) / 255.0f, 0.0f);

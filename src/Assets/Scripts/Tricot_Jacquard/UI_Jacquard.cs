@@ -40,8 +40,8 @@ public class UI_Jacquard : UIParent
         else if (Input.mouseScrollDelta.y <= -01.0f)
             zoom_slider.value -= 0.05f;
 
-        ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = int.Parse(cpc.text);
+        ProgramManager.mgr.simulation.project.environment.width = float.Parse(width.text);
+        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = float.Parse(cpc.text);
 
         ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
 
