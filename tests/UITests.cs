@@ -285,8 +285,9 @@ public class UITests
 
         player.Frame("click Button_Simulation");
         float[] low = backSLegZ();
+        float frontTop = MaxZ(player.simulation.frontOctopusSet);
         Assert.NotEmpty(low);
-        Assert.All(low, z => Assert.True(z > MaxZ(player.simulation.frontOctopusSet) + 10f));
+        Assert.All(low, z => Assert.True(z > frontTop + 10f));
 
         Frames(player, "set input_PileHeight 40", "click Button_Simulation");
         Assert.Equal(low.Min() + 30f * Common.PILE_CORRECTION_FACTOR * 0.1f, backSLegZ().Min(), 2);
