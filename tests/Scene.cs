@@ -31,6 +31,8 @@ static class Scene
         Common.IS_ONE_LOOP = false;
         typeof(UI_Tricot).GetField("cameraState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, UI_Tricot.CAMERA_STATE.FRONT);
         Application.quitRequested = false;
+        Screen.dpi = 96f;
+        TREATMENT.sideState = TREATMENT.TREATEMENT_SIDE.NONE;
     }
 
     public static Component[] Parts(OctopusSet set)

@@ -34,6 +34,33 @@ public class StartTests
     }
 
     [Fact]
+    public void OnAScreenOfUnknownDensityTheMeshesStayFinite()
+    {
+        Scene.Reset();
+        Screen.dpi = 0f;
+        Player player = new Player("Tricot");
+        player.Start();
+
+        Vector3[] vertices = Scene.Parts(player.simulation.frontOctopusSet).SelectMany(Player.Meshes).SelectMany(mesh => mesh.vertices).ToArray();
+        Assert.NotEmpty(vertices);
+        Assert.All(vertices, v => Assert.True(float.IsFinite(v.x + v.y + v.z)));
+    }
+
+    [Fact]
+    public void ASecondStartTakesOverTheSharedManagers()
+    {
+        Player first = Scene.Start("Tricot");
+        Player second = new Player("DoubleRaschel");
+        second.Start();
+        second.Frame("scroll 1");
+
+        Assert.Same(second.programManager, ProgramManager.mgr);
+        Assert.Same(second.uiManager, UIManager.uiMgr);
+        Assert.False(first.uiManager.gameObject.activeSelf);
+        Assert.Equal(200f - (0.55f * 200f - 2f), second.camera.orthographicSize, 3);
+    }
+
+    [Fact]
     public void DoubleRaschelStartsWithFrontAndBackSetsAndPileLegs()
     {
         Player player = Scene.Start("DoubleRaschel");
@@ -47,6 +74,22 @@ public class StartTests
         Assert.True(player.canvas.activeInHierarchy);
         Assert.True(player.panels[1].gameObject.activeSelf);
         Assert.False(player.panels[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ATreatedPileBarWithoutItsYarnLeavesTheOtherBarsBuilt()
+    {
+        Player player = Scene.Start("DoubleRaschel");
+        Bar pile = player.simulation.project.guidebar.pilebarList[0];
+        Threading threading = pile.threadingList[0];
+        threading.yarnIndex = 9;
+        threading.transparent = true;
+        pile.threadingList[0] = threading;
+        TREATMENT.sideState = TREATMENT.TREATEMENT_SIDE.FRONT;
+
+        player.Frame("click Button_Simulation");
+
+        Assert.Contains(player.simulation.frontOctopusSet.octopusList.SelectMany(o => o.ListOfLeg), leg => !leg.isPile && Player.Meshes(leg)[0].vertices.Length > 0);
     }
 
     [Fact]

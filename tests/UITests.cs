@@ -109,7 +109,7 @@ public class UITests
         Assert.Equal(101f, player.camera.orthographicSize, 3);
         float x = player.camera.transform.position.x;
 
-        player.Frame("scroll 1");
+        Frames(player, "set width -", "scroll 1");
         Assert.Equal(200f - 0.55f * 198f, player.camera.orthographicSize, 3);
         Frames(player, "move 0 0", "mouse 2 down", "move 10 0", "move 10 30", "mouse 2 up", "move 50 50");
 
@@ -205,7 +205,7 @@ public class UITests
 
         player.Frame("key Q");
         Assert.Equal(0f, model.rotation.eulerAngles.y);
-        Frames(player, "set toggle_ShowMode[1] true", "click Set_3D", "scroll 1");
+        Frames(player, "set toggle_ShowMode[1] true", "click Set_3D", "set width -", "scroll 1");
         Assert.Equal(-95f, view.position.z, 3);
 
         Frames(player, "move 0 0", "mouse 1 down", "move 100 0", "mouse 1 up", "move 300 0");
@@ -300,8 +300,9 @@ public class UITests
         Transform view = player.camera.transform;
         Vector3 start = view.position;
 
-        Frames(player, "set cpc 14.5", "scroll -1");
+        Frames(player, "set cpc 14.5", "set width -", "scroll -1");
         Assert.Equal(50f - 0.45f * 48f, player.camera.orthographicSize, 3);
+        Assert.Equal(14.5f, player.simulation.project.simulationInfo.fTexCPC);
         Frames(player, "move 0 0", "mouse 2 down", "move 0 10", "mouse 2 up");
         Assert.Equal(start.x, view.position.x);
         Assert.Equal(start.y - 1f, view.position.y, 3);

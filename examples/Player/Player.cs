@@ -144,7 +144,7 @@ public class Player
         return string.Format(CultureInfo.InvariantCulture,
             "message \"{0}\" | ui {1} | popup {2} | camera {3} position {4} rotation {5} background {6} | model rotation {7} | {8} | {9}",
             ((Text)Get(uiManager, "debugMessage")).text, canvas.activeInHierarchy ? "shown" : "hidden", popup.activeInHierarchy ? "shown" : "hidden",
-            camera.orthographic ? "orthographic size " + camera.orthographicSize.ToString("F2", CultureInfo.InvariantCulture) : "perspective fov " + camera.fieldOfView,
+            camera.orthographic ? "orthographic size " + camera.orthographicSize.ToString("F2", CultureInfo.InvariantCulture) : "perspective fov " + camera.fieldOfView.ToString(CultureInfo.InvariantCulture),
             view.position, view.rotation.eulerAngles, camera.backgroundColor, octopusSets.transform.rotation.eulerAngles,
             SetStatus(simulation.frontOctopusSet), SetStatus(simulation.backOctopusSet));
     }

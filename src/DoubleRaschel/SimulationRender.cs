@@ -58,8 +58,8 @@ public class SimulationRender
                 if(!q.used)		continue;
                 {
                     float	fuzz	= 	12.3f * m_nZoom;
-                    float	sx		=	OctoSet.FindRealPosX(q,i) + Random.Range(0f, (int)(1+fuzz*m_nFuzz) - fuzz * m_nFuzz /2) / 100.0f;
-                    float	sy		=	OctoSet.FindRealPosY(q,j - 1) + Random.Range(0f, (int)(1+fuzz*m_nFuzz) - fuzz * m_nFuzz /2) / 100.0f;
+                    float	sx		=	OctoSet.FindRealPosX(q,i) + (Random.Range(0f, (int)(1+fuzz*m_nFuzz)) - fuzz * m_nFuzz /2) / 100.0f;
+                    float	sy		=	OctoSet.FindRealPosY(q,j - 1) + (Random.Range(0f, (int)(1+fuzz*m_nFuzz)) - fuzz * m_nFuzz /2) / 100.0f;
                     float	norx	=	0, nory	=	0;
                     FindNormalVector(sx, sy, x, y, ref norx, ref nory);
                     p.plusX	= 	norx * (0.05f + (0.2f) * (float) q.head_wideness);

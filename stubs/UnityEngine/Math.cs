@@ -1,5 +1,6 @@
 // Stand-in for Unity (UnityEngine): the maths types that the scripts call, with real maths.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -55,7 +56,7 @@ namespace UnityEngine
         public static Vector3 operator *(float d, Vector3 a) { return a * d; }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 
-        public override string ToString() { return string.Format("({0:F2}, {1:F2}, {2:F2})", x, y, z); }
+        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z); }
     }
 
     public struct Quaternion
@@ -152,7 +153,7 @@ namespace UnityEngine
 
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
 
-        public override string ToString() { return string.Format("({0:F2}, {1:F2}, {2:F2}, {3:F2})", r, g, b, a); }
+        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", r, g, b, a); }
     }
 
     public struct Rect

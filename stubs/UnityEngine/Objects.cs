@@ -78,10 +78,12 @@ namespace UnityEngine
             return result;
         }
 
-        // Detaches the object from its parent and deactivates it.
+        // Detaches a game object from its parent and deactivates it; a texture holds no engine memory here.
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = (GameObject)obj;
+            GameObject gameObject = obj as GameObject;
+            if (gameObject == null)
+                return;
             gameObject.transform.parent = null;
             gameObject.SetActive(false);
         }

@@ -181,7 +181,8 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
-        public static float dpi { get { return 96f; } }
+        // Unity reports 0 where the screen's density is unknown.
+        public static float dpi { get; set; } = 96f;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {

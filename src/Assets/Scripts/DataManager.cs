@@ -1,5 +1,6 @@
 using DoubleRaschel;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -38,12 +39,12 @@ public class DataManager : MonoBehaviour
 
         project.environment.course = int.Parse(environmentNode.SelectSingleNode("Course").Attributes[0].InnerText);
         project.environment.wpi = int.Parse(environmentNode.SelectSingleNode("WPI").Attributes[0].InnerText);
-        project.environment.cpc = float.Parse(environmentNode.SelectSingleNode("CPC").Attributes[0].InnerText);
+        project.environment.cpc = float.Parse(environmentNode.SelectSingleNode("CPC").Attributes[0].InnerText, CultureInfo.InvariantCulture);
         project.environment.width = int.Parse(environmentNode.SelectSingleNode("Width").Attributes[0].InnerText);
 
         XmlNode simulationNode = xmlDoc.GetElementsByTagName("simulationInfo")[0];
-        project.simulationInfo.fTexCPC = float.Parse(simulationNode.SelectSingleNode("cpc").Attributes[0].InnerText);
-        project.simulationInfo.fTexWidth = float.Parse(simulationNode.SelectSingleNode("width").Attributes[0].InnerText);
+        project.simulationInfo.fTexCPC = float.Parse(simulationNode.SelectSingleNode("cpc").Attributes[0].InnerText, CultureInfo.InvariantCulture);
+        project.simulationInfo.fTexWidth = float.Parse(simulationNode.SelectSingleNode("width").Attributes[0].InnerText, CultureInfo.InvariantCulture);
         project.simulationInfo.nFuzz = int.Parse(simulationNode.SelectSingleNode("fuzz").Attributes[0].InnerText);
 
 
@@ -55,11 +56,11 @@ public class DataManager : MonoBehaviour
             tmpYarn.r = int.Parse(colorNode.Attributes[2].InnerText);
             tmpYarn.g = int.Parse(colorNode.Attributes[1].InnerText);
             tmpYarn.b = int.Parse(colorNode.Attributes[0].InnerText);
-            tmpYarn.transparency = float.Parse(yarnNodeList[i].SelectSingleNode("transparency").InnerText);
-            tmpYarn.thickness = float.Parse(yarnNodeList[i].SelectSingleNode("thickness").InnerText);
+            tmpYarn.transparency = float.Parse(yarnNodeList[i].SelectSingleNode("transparency").InnerText, CultureInfo.InvariantCulture);
+            tmpYarn.thickness = float.Parse(yarnNodeList[i].SelectSingleNode("thickness").InnerText, CultureInfo.InvariantCulture);
             tmpYarn.filaments = int.Parse(yarnNodeList[i].SelectSingleNode("filaments").InnerText);
-            tmpYarn.contraction = float.Parse(yarnNodeList[i].SelectSingleNode("contraction").InnerText);
-            tmpYarn.reflection = float.Parse(yarnNodeList[i].SelectSingleNode("reflection").InnerText);
+            tmpYarn.contraction = float.Parse(yarnNodeList[i].SelectSingleNode("contraction").InnerText, CultureInfo.InvariantCulture);
+            tmpYarn.reflection = float.Parse(yarnNodeList[i].SelectSingleNode("reflection").InnerText, CultureInfo.InvariantCulture);
 
             tmpYarn.Set_YarnMaterial(yarnNodeList[i].SelectSingleNode("material").InnerText);
             tmpYarn.Set_YarnType(yarnNodeList[i].SelectSingleNode("type").InnerText);
@@ -69,8 +70,8 @@ public class DataManager : MonoBehaviour
         XmlNode guidebarNode = xmlDoc.GetElementsByTagName("guidebar")[0];
         XmlNode barNode = guidebarNode.SelectSingleNode("bar_info");
         project.guidebar.needle_front = int.Parse(barNode.ChildNodes[0].Attributes[0].InnerText);
-        project.guidebar.needle_back = int.Parse(barNode.ChildNodes[1].Attributes[0].InnerText);
-        project.guidebar.needle_pile = int.Parse(barNode.ChildNodes[2].Attributes[0].InnerText);
+        project.guidebar.needle_back = int.Parse(barNode.ChildNodes[2].Attributes[0].InnerText);
+        project.guidebar.needle_pile = int.Parse(barNode.ChildNodes[1].Attributes[0].InnerText);
         if (barNode.Attributes[1].InnerText == "False")
         {
             project.guidebar.complete_needle_front = int.Parse(barNode.ChildNodes[0].Attributes[1].InnerText);

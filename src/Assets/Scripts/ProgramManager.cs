@@ -17,7 +17,10 @@ public class ProgramManager : MonoBehaviour
         if (mgr == null)
             mgr = this;
         else if (mgr != this)
+        {
             Destroy(mgr.gameObject);
+            mgr = this;
+        }
 
         fileName = FileName;
     }

@@ -29,7 +29,10 @@ public class UIManager : MonoBehaviour
         if (uiMgr == null)
             uiMgr = this;
         else if (uiMgr != this)
+        {
             Destroy(uiMgr.gameObject);
+            uiMgr = this;
+        }
 
         this.camPos = camPos;
 
@@ -102,6 +105,7 @@ public class UIManager : MonoBehaviour
 
         // Encode texture into PNG
         byte[] bytes = screenCap.EncodeToPNG();
+        Destroy(screenCap);
 
         string sDirPath = path;
         DirectoryInfo di = new DirectoryInfo(sDirPath);
@@ -123,7 +127,7 @@ public class UIManager : MonoBehaviour
 
     public void Button_Screenshot()
     {
-        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, Application.dataPath + "/ScreenShot/" + ProgramManager.fileName, "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddhhmmss") + ".Png"));
+        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, Application.dataPath + "/ScreenShot/" + ProgramManager.fileName, "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".Png"));
     }
 
     public void ExitSimulation()

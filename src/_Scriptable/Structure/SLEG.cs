@@ -39,7 +39,7 @@ namespace DoubleRaschel
             mesh.Clear();
 
 
-            float multiplier = 160 / Screen.dpi;
+            float multiplier = 160 / (Screen.dpi > 0 ? Screen.dpi : 160);
             float thickness = lines[0].D * Common.CORRECTION_FACTOR;
 
             List<Vector3> vertices = new List<Vector3>();

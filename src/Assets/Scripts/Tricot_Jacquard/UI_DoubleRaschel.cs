@@ -77,12 +77,16 @@ public class UI_DoubleRaschel : UIParent
         else if (Input.mouseScrollDelta.y <= -01.0f && zoomValue >= 0.0f)
             zoomValue -= 0.05f;
 
-        ProgramManager.mgr.simulation.project.environment.width = float.Parse(width.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = float.Parse(cpc.text);
+        if (float.TryParse(width.text, out float fWidth))
+            ProgramManager.mgr.simulation.project.environment.width = fWidth;
+        if (float.TryParse(cpc.text, out float fCPC))
+            ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = fCPC;
 
-        ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
+        if (int.TryParse(fuzz.text, out int nFuzz))
+            ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = nFuzz;
 
-        DoubleRaschel.Common.PILE_HEIGHT = int.Parse(input_PileHeight.text);
+        if (int.TryParse(input_PileHeight.text, out int nPileHeight))
+            DoubleRaschel.Common.PILE_HEIGHT = nPileHeight;
 
         Zoom();
         
@@ -500,8 +504,10 @@ public class UI_DoubleRaschel : UIParent
     {
         if (toggle_Fabric.isOn == true)
         {
-            DoubleRaschel.Common.COUNT_REPEAT_X = int.Parse(repeat_X.text);
-            DoubleRaschel.Common.COUNT_REPEAT_Y = int.Parse(repeat_Y.text);
+            if (int.TryParse(repeat_X.text, out int nRepeatX))
+                DoubleRaschel.Common.COUNT_REPEAT_X = nRepeatX;
+            if (int.TryParse(repeat_Y.text, out int nRepeatY))
+                DoubleRaschel.Common.COUNT_REPEAT_Y = nRepeatY;
         }
         else
         {

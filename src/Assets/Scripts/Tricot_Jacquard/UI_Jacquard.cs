@@ -40,10 +40,13 @@ public class UI_Jacquard : UIParent
         else if (Input.mouseScrollDelta.y <= -01.0f)
             zoom_slider.value -= 0.05f;
 
-        ProgramManager.mgr.simulation.project.environment.width = float.Parse(width.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = float.Parse(cpc.text);
+        if (float.TryParse(width.text, out float fWidth))
+            ProgramManager.mgr.simulation.project.environment.width = fWidth;
+        if (float.TryParse(cpc.text, out float fCPC))
+            ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = fCPC;
 
-        ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
+        if (int.TryParse(fuzz.text, out int nFuzz))
+            ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = nFuzz;
 
         MoveCamera();
         Zoom();

@@ -63,10 +63,13 @@ public class UI_Tricot : UIParent
         else if (Input.mouseScrollDelta.y <= -01.0f)
             zoom_slider.value -= 0.05f;
 
-        ProgramManager.mgr.simulation.project.simulationInfo.fTexWidth = float.Parse(width.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = float.Parse(cpc.text);
+        if (float.TryParse(width.text, out float fWidth))
+            ProgramManager.mgr.simulation.project.simulationInfo.fTexWidth = fWidth;
+        if (float.TryParse(cpc.text, out float fCPC))
+            ProgramManager.mgr.simulation.project.simulationInfo.fTexCPC = fCPC;
 
-        ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
+        if (int.TryParse(fuzz.text, out int nFuzz))
+            ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = nFuzz;
 
         MoveCamera();
         Zoom();
@@ -127,8 +130,10 @@ public class UI_Tricot : UIParent
     {
         if (toggle_Fabric.isOn == true)
         {
-            DoubleRaschel.Common.COUNT_REPEAT_X = int.Parse(repeat_X.text);
-            DoubleRaschel.Common.COUNT_REPEAT_Y = int.Parse(repeat_Y.text);
+            if (int.TryParse(repeat_X.text, out int nRepeatX))
+                DoubleRaschel.Common.COUNT_REPEAT_X = nRepeatX;
+            if (int.TryParse(repeat_Y.text, out int nRepeatY))
+                DoubleRaschel.Common.COUNT_REPEAT_Y = nRepeatY;
         }
         else
         {

@@ -714,8 +714,8 @@ public class Simulation : MonoBehaviour
                     {
                         OctopusData data = new OctopusData();
                         data.Layer = layer;
-                        data.curKeyX = cur.x;
-                        data.curKeyY = cur.y;
+                        data.curKeyX = curPoint.x;
+                        data.curKeyY = curPoint.y;
 
                         int nextX = GetNextOctopusKeyX(aftCourse.x1, aftCourse.x2, x, curBar.xStart);
                         int nextY = course_index + 1;
@@ -963,7 +963,7 @@ public class Simulation : MonoBehaviour
                 //	Pile Leg
                 if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
                 {
-                    for (int i = 0; i < yarnInfo.filaments; i++)
+                    for (int i = 0; i < (yarnInfo != null ? yarnInfo.filaments : 1); i++)
                     {
                         LEG leg = Instantiate(legPrefab);
                         leg.isPile = true;
@@ -1126,7 +1126,7 @@ public class Simulation : MonoBehaviour
                 //	Pile Leg
                 if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
                 {
-                    for (int i = 0; i < yarnInfo.filaments; i++)
+                    for (int i = 0; i < (yarnInfo != null ? yarnInfo.filaments : 1); i++)
                     {
                         LEG leg = Instantiate(legPrefab);
                         leg.isPile = true;
@@ -1292,7 +1292,7 @@ public class Simulation : MonoBehaviour
 
         if (TREATMENT.sideState != TREATMENT.TREATEMENT_SIDE.NONE && layer < pileBarCount)
         {
-            for (int i = 0; i < yarnInfo.filaments; i++)
+            for (int i = 0; i < (yarnInfo != null ? yarnInfo.filaments : 1); i++)
             {
                 LEG leg = Instantiate(legPrefab);
                 if (layer < pileBarCount)

@@ -170,7 +170,7 @@ namespace DoubleRaschel
         {
             Mesh msh = new Mesh();
             msh.Clear();
-            float scaleFactor = 160.0f / Screen.dpi;
+            float scaleFactor = 160.0f / (Screen.dpi > 0 ? Screen.dpi : 160.0f);
             float thickness = D * Common.CORRECTION_FACTOR;
 
             List<Vector3> verts = new List<Vector3> { };
