@@ -65,8 +65,8 @@ public class SimulationContext
         if (nHeight <= 12)
             nHeight *= 2;
 
-        realDistX = (104.14f / WPI) * (nZoom + (float)nSubZoom / 10.0f);
-        realDistY = (41.0f / cpc) * (nZoom + (float)nSubZoom / 10.0f);
+        realDistX = (104.14f / WPI) * (nZoom + nSubZoom / 10.0f);
+        realDistY = (41.0f / cpc) * (nZoom + nSubZoom / 10.0f);
 
         // Bar Entry Ordering
         project.guidebar.OrderingBar();

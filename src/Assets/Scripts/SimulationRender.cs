@@ -62,8 +62,8 @@ public class SimulationRender
                     float	sy		=	OctoSet.FindRealPosY(q,j - 1) + (Random.Range(0f, (int)(1+fuzz*m_nFuzz)) - fuzz * m_nFuzz /2) / 100.0f;
                     float	norx	=	0, nory	=	0;
                     FindNormalVector(sx, sy, x, y, ref norx, ref nory);
-                    p.plusX	= 	norx * (0.05f + (0.2f) * (float) q.head_wideness);
-                    p.plusY	= 	nory * (0.05f + (0.2f) * (float) q.head_wideness);
+                    p.plusX	= 	norx * (0.05f + (0.2f) * q.head_wideness);
+                    p.plusY	= 	nory * (0.05f + (0.2f) * q.head_wideness);
                 }
             }
         }
@@ -120,8 +120,8 @@ public class SimulationRender
                 if(Next_Octo.used)
                 {
                     MappingHead(octo, head,
-                                Next_Octo_X - (float)Next_Octo.plusX,	Next_Octo_Y - (float)Next_Octo.plusY,
-                                Next_Octo_X + (float)Next_Octo.plusX,	Next_Octo_Y + (float)Next_Octo.plusY,
+                                Next_Octo_X - Next_Octo.plusX,	Next_Octo_Y - Next_Octo.plusY,
+                                Next_Octo_X + Next_Octo.plusX,	Next_Octo_Y + Next_Octo.plusY,
                                 lox - octo.plusX, loy - octo.plusY,
                                 lox + octo.plusX, loy + octo.plusY,
                                 head.Layer, head.ht , (layer_stack[head.Layer] -1));
@@ -147,25 +147,25 @@ public class SimulationRender
                 case DoubleRaschel.LEG_TYPE.RR_LEG:
                     MappingLeg(octo,leg,
                                lox + octo.plusX,	loy + octo.plusY,
-                               Next_Octo_X + (float)Next_Octo.plusX,	Next_Octo_Y + (float)Next_Octo.plusY,
+                               Next_Octo_X + Next_Octo.plusX,	Next_Octo_Y + Next_Octo.plusY,
                                leg.Layer,leg.ls);
                     break;
                 case DoubleRaschel.LEG_TYPE.RL_LEG:
                     MappingLeg(octo,leg,
                                lox + octo.plusX,	loy + octo.plusY,
-                               Next_Octo_X - (float)Next_Octo.plusX,	Next_Octo_Y - (float)Next_Octo.plusY,
+                               Next_Octo_X - Next_Octo.plusX,	Next_Octo_Y - Next_Octo.plusY,
                                leg.Layer,leg.ls);
                     break;
                 case DoubleRaschel.LEG_TYPE.LR_LEG:
                     MappingLeg(octo,leg,
                                lox - octo.plusX,	loy - octo.plusY,
-                               Next_Octo_X + (float)Next_Octo.plusX,	Next_Octo_Y + (float)Next_Octo.plusY,
+                               Next_Octo_X + Next_Octo.plusX,	Next_Octo_Y + Next_Octo.plusY,
                                leg.Layer,leg.ls);
                     break;
                 case DoubleRaschel.LEG_TYPE.LL_LEG:
                     MappingLeg(octo,leg,
                                lox - octo.plusX,	loy - octo.plusY,
-                               Next_Octo_X - (float)Next_Octo.plusX,	Next_Octo_Y - (float)Next_Octo.plusY,
+                               Next_Octo_X - Next_Octo.plusX,	Next_Octo_Y - Next_Octo.plusY,
                                leg.Layer,leg.ls);
                     break;
                 default:

@@ -115,8 +115,8 @@ namespace DoubleRaschel
 
             for (int i = 0; i < numPoints; ++i)
             {
-                float t = (float)i / (float)numPoints;
-                float to = ((float)i + 1.0f) / (float)numPoints;
+                float t = (float)i / numPoints;
+                float to = (i + 1.0f) / numPoints;
 
                 firstp = DRMath.CalculateCubicBezierPoint(t, p1 * 0.01f, p2 * 0.01f, p3 * 0.01f, p4 * 0.01f);
                 secondp = DRMath.CalculateCubicBezierPoint(to, p1 * 0.01f, p2 * 0.01f, p3 * 0.01f, p4 * 0.01f);

@@ -34,7 +34,7 @@ namespace DoubleRaschel
 
             for (int i = 0; i < nHeight * nWidth; i++)
             {
-                Octopus octo = (Octopus)Instantiate(octopusPrefab);
+                Octopus octo = Instantiate(octopusPrefab);
                 octo.transform.position = Vector3.zero;
                 octo.name = "Octopus_" + i;
                 octo.transform.parent = transform;

@@ -28,9 +28,9 @@ namespace DoubleRaschel
         {
             this.barFace = barFace;
             meshFilter.mesh = CreateMesh(lines, 5, layer);
-            meshRenderer.material.color = new Color((float)yarn.r / 255.0f, (float)yarn.g / 255.0f, (float)(yarn.b) / 255.0f, 1.0f - yarn.transparency + 0.1f);
+            meshRenderer.material.color = new Color(yarn.r / 255.0f, yarn.g / 255.0f, yarn.b / 255.0f, 1.0f - yarn.transparency + 0.1f);
             if(isTransParent == true)
-            meshRenderer.material.color = new Color((float)yarn.r / 255.0f, (float)yarn.g / 255.0f, (float)(yarn.b) / 255.0f, 0.0f);
+            meshRenderer.material.color = new Color(yarn.r / 255.0f, yarn.g / 255.0f, yarn.b / 255.0f, 0.0f);
         }
 
         private Mesh CreateMesh(List<LINE3D> lines, int numPoints, float layer)
@@ -90,7 +90,7 @@ namespace DoubleRaschel
 
             for (int i = 0; i < numPoints; i++)
             {
-                float t1 = (float)i / (float)numPoints;
+                float t1 = (float)i / numPoints;
                 float t2 = (i + 1f) / numPoints;
                 Vector3 t1Point = DRMath.CalculateCubicBezierPoint(t1, start * 0.01f, control1 * 0.01f, control2 * 0.01f, end * 0.01f);
                 Vector3 t2Point = DRMath.CalculateCubicBezierPoint(t2, start * 0.01f, control1 * 0.01f, control2 * 0.01f, end * 0.01f);
