@@ -434,7 +434,7 @@ public class Simulation : MonoBehaviour
 
         if (curCourse.isShearing)
         {
-            for (int i = 0; i < 25; i++)
+            for (int i = 0; i < Common.COUNT_SHEARING; i++)
             {
                 HEAD head = Instantiate(headPrefab);
                 head.Layer = layer;
@@ -897,7 +897,7 @@ public class Simulation : MonoBehaviour
 
                 if (curCourse.isShearing)
                 {
-                    for (int i = 0; i < 25; i++)
+                    for (int i = 0; i < Common.COUNT_SHEARING; i++)
                     {
                         HEAD head = Instantiate(headPrefab);
                         head.isFront = isFrontBar;
@@ -1060,7 +1060,7 @@ public class Simulation : MonoBehaviour
 
                 if (curCourse.isShearing)
                 {
-                    for (int i = 0; i < 25; i++)
+                    for (int i = 0; i < Common.COUNT_SHEARING; i++)
                     {
                         HEAD head = Instantiate(headPrefab);
                         head.isFront = isFrontBar;
@@ -1227,7 +1227,7 @@ public class Simulation : MonoBehaviour
 
         if (curCourse.isShearing)
         {
-            for (int i = 0; i < 25; i++)
+            for (int i = 0; i < Common.COUNT_SHEARING; i++)
             {
                 HEAD head = Instantiate(headPrefab);
                 head.isFront = isFrontBar;

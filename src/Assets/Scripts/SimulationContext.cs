@@ -66,7 +66,7 @@ public class SimulationContext
             nHeight *= 2;
 
         realDistX = (104.14f / WPI) * (nZoom + nSubZoom / 10.0f);
-        realDistY = (41.0f / cpc) * (nZoom + nSubZoom / 10.0f);
+        realDistY = (Common.DOT_PER_CM / cpc) * (nZoom + nSubZoom / 10.0f);
 
         // Bar Entry Ordering
         project.guidebar.OrderingBar();

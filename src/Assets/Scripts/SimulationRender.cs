@@ -296,7 +296,7 @@ public class SimulationRender
         List<LINE3D> l2 = new List<LINE3D>();
         List<LINE3D> l3 = new List<LINE3D>();
 
-        float		D	=	DRMath.DenierToDiameter(head.yarn.thickness, head.yarn.filaments) * 41f * m_nZoom;
+        float		D	=	DRMath.DenierToDiameter(head.yarn.thickness, head.yarn.filaments) * DoubleRaschel.Common.DOT_PER_CM * m_nZoom;
 
         float		H		=	0.8f + 0.2f * Layer;
 
@@ -440,7 +440,7 @@ public class SimulationRender
     {
         List<LINE3D> l	=	new List<LINE3D>();
 
-        float		D	=	DRMath.DenierToDiameter(leg.yarn.thickness, leg.yarn.filaments) * 41f * m_nZoom;
+        float		D	=	DRMath.DenierToDiameter(leg.yarn.thickness, leg.yarn.filaments) * DoubleRaschel.Common.DOT_PER_CM * m_nZoom;
         {
             LINE3D	line;
 
@@ -531,7 +531,7 @@ public class SimulationRender
         List<LINE3D> l	=	new List<LINE3D>();
 
         float		D	=	DRMath.DenierToDiameter(Sleg.yarn.thickness, Sleg.yarn.filaments) *
-            41f * m_nZoom;
+            DoubleRaschel.Common.DOT_PER_CM * m_nZoom;
         {
             LINE3D	line;
 

@@ -74,7 +74,7 @@ public class UI_DoubleRaschel : UIParent
     {
         if (Input.mouseScrollDelta.y >= 1.0f && zoomValue < 1.0f)
             zoomValue += 0.05f;
-        else if (Input.mouseScrollDelta.y <= -01.0f && zoomValue >= 0.0f)
+        else if (Input.mouseScrollDelta.y <= -1.0f && zoomValue >= 0.0f)
             zoomValue -= 0.05f;
 
         if (float.TryParse(width.text, out float fWidth))
@@ -206,7 +206,7 @@ public class UI_DoubleRaschel : UIParent
             if (Input.GetKeyDown(KeyCode.Alpha3))
             {
                 obj.transform.rotation = Quaternion.Euler(Vector3.zero);
-                UIManager.uiMgr.mainCam.transform.position = new Vector3(-180f, camPos.y, 00000f);
+                UIManager.uiMgr.mainCam.transform.position = new Vector3(-180f, camPos.y, 0f);
                 UIManager.uiMgr.mainCam.transform.rotation = Quaternion.Euler(Vector3.up * 90);
             }
         }

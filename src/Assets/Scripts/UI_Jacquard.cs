@@ -37,7 +37,7 @@ public class UI_Jacquard : UIParent
     {
         if (Input.mouseScrollDelta.y >= 1.0f)
             zoom_slider.value += 0.05f;
-        else if (Input.mouseScrollDelta.y <= -01.0f)
+        else if (Input.mouseScrollDelta.y <= -1.0f)
             zoom_slider.value -= 0.05f;
 
         if (float.TryParse(width.text, out float fWidth))

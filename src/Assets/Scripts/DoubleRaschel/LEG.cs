@@ -25,7 +25,7 @@ namespace DoubleRaschel
         {
             this.barFace = barFace;
             meshFilter.mesh = CreateMesh(lines, 5, layer);
-            meshRenderer.material.color = new Color(yarn.r / 255f, yarn.g / 255f, yarn.b / 255f, 1-yarn.transparency + 0.1f);
+            meshRenderer.material.color = new Color(yarn.r / 255f, yarn.g / 255f, yarn.b / 255f, 1-yarn.transparency + Common.TRANSPARENT_CORRECTION_FACTOR);
             if (isTransParent)
                 meshRenderer.material.color = new Color(yarn.r / 255f, yarn.g / 255f, yarn.b / 255f,0);
         }

@@ -28,7 +28,7 @@ namespace DoubleRaschel
         {
             this.barFace = barFace;
             meshFilter.mesh = CreateMesh(lines, 5, layer);
-            meshRenderer.material.color = new Color(yarn.r / 255.0f, yarn.g / 255.0f, yarn.b / 255.0f, 1.0f - yarn.transparency + 0.1f);
+            meshRenderer.material.color = new Color(yarn.r / 255.0f, yarn.g / 255.0f, yarn.b / 255.0f, 1.0f - yarn.transparency + Common.TRANSPARENT_CORRECTION_FACTOR);
             if(isTransParent == true)
             meshRenderer.material.color = new Color(yarn.r / 255.0f, yarn.g / 255.0f, yarn.b / 255.0f, 0.0f);
         }
@@ -70,7 +70,7 @@ namespace DoubleRaschel
                     if (barFace == BarFace.FaceFront)
                     {
                         start = new Vector3(lines[0].p1x, lines[0].p1y, 0f);
-                        control1 = new Vector3(lines[0].p1x, lines[0].p1y - pileLength * 1f, 0f);
+                        control1 = new Vector3(lines[0].p1x, lines[0].p1y - pileLength, 0f);
                         control2 = new Vector3(lines[0].p1x, lines[0].p1y - pileLength - 10, (layer + 100f) * 10f);
                         end = new Vector3(lines[0].p1x, lines[0].p1y, (layer + 100f) * 10f);
                     }
