@@ -509,7 +509,7 @@ public class Simulation : MonoBehaviour
             {
                 leg.isPile = true;
             }
-            bool isForce = barFace == BarFace.FaceFront ? aftCourse.isForce : aftCourse.isForce;
+            bool isForce = aftCourse.isForce;
             if (isForce) leg.ls = LEG_STATE.BOTTOM_LEG_FORCE;
             else leg.ls = LEG_STATE.BOTTOM_LEG;
 
@@ -556,7 +556,7 @@ public class Simulation : MonoBehaviour
             leg.isTreated = false;
             leg.link = next;
 
-            bool isForce = barFace == BarFace.FaceFront ? aftCourse.isForce : aftCourse.isForce;
+            bool isForce = aftCourse.isForce;
             if (isForce) leg.ls = LEG_STATE.TOP_LEG_FORCE;
             else
                 leg.ls = LEG_STATE.TOP_LEG;
@@ -619,7 +619,7 @@ public class Simulation : MonoBehaviour
                 leg.isTransParent = info.transparent;
                 leg.isTreated = false;
                 leg.link = next;
-                bool isForce = barFace == BarFace.FaceFront ? aftCourse.isForce : aftCourse.isForce;
+                bool isForce = aftCourse.isForce;
 
                 if (isForce) leg.ls = LEG_STATE.TOP_LEG_FORCE;
                 else
@@ -663,8 +663,7 @@ public class Simulation : MonoBehaviour
                         break;
                     }
 
-                    int requiredIndex = 0;
-                    requiredIndex = course_index + branch + 1;
+                    int requiredIndex = course_index + branch + 1;
 
                     for (; requiredIndex < course_index + context.nHeight; requiredIndex++)
                     {
@@ -1660,8 +1659,8 @@ public class Simulation : MonoBehaviour
             SimulationRender render = new SimulationRender();
             render.Draw(frontOctopusSet, context, BarFace.FaceFront);
 
-            SimulationRender ren_doublecourt = new SimulationRender();
-            ren_doublecourt.Draw(backOctopusSet, context, BarFace.FaceBack);
+            SimulationRender backRender = new SimulationRender();
+            backRender.Draw(backOctopusSet, context, BarFace.FaceBack);
 
         }
         else if (_curProj == ProjectType.ProjectJacquard)
